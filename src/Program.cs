@@ -354,12 +354,13 @@ namespace ZenlaRel
         }
 
         /// <summary>
-        /// Late-bound COM through dynamic; Save creates or overwrites the .lnk file.
+        /// Late-bound COM through dynamic; Save creates or overwrites the .lnk file. CreateObject
+        /// activates WScript.Shell through COM on Windows, and under Mono creates the class whose
+        /// ProgId is WScript.Shell from an assembly in the program's folder.
         /// </summary>
         private static void CreateShortcut(string lnkPath, string target, string arguments, string iconPath, string desc)
         {
-            Type shellType = Type.GetTypeFromProgID("WScript.Shell");
-            dynamic shell = Activator.CreateInstance(shellType);
+            dynamic shell = Microsoft.VisualBasic.Interaction.CreateObject("WScript.Shell");
             dynamic shortcut = shell.CreateShortcut(lnkPath);
             shortcut.TargetPath = target;
             shortcut.Arguments = arguments;
