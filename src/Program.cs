@@ -226,8 +226,10 @@ namespace ZenlaRel
             };
             Controls.Add(btnGo);
 
-            // Makes Enter trigger the launch, the same as clicking it.
+            // Makes Enter trigger the launch, the same as clicking it. A focused button takes Enter
+            // for itself, and btnLater comes first in tab order, so btnGo also gets the focus.
             AcceptButton = btnGo;
+            ActiveControl = btnGo;
         }
 
         /// <summary>

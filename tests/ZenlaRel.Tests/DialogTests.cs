@@ -6,7 +6,7 @@ namespace ZenlaRel.Tests
     /// <summary>
     /// The finish dialog of a run with a browser and no flag, driven by xdotool at points of the
     /// 490x408 form: the title label at 100,38, "稍后打开" at 92,357 and the primary button at
-    /// 314,357.
+    /// 314,357. Keys go to the window under the pointer, as Xvfb has no window manager.
     /// </summary>
     public class DialogTests
     {
@@ -26,12 +26,16 @@ namespace ZenlaRel.Tests
             Thread.Sleep(1000);
         }
 
-        [Fact]
-        public void PrimaryButtonLaunchesAirAndCloses()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void PrimaryButtonOrEnterLaunchesAirAndCloses(bool enter)
         {
             using (var run = new InstallerRun(true))
             {
-                Click(OpenDialog(run), 314, 357, 1);
+                string form = OpenDialog(run);
+                if (enter) InstallerRun.Xdotool("mousemove", "--window", form, "240", "90", "key", "Return");
+                else Click(form, 314, 357, 1);
                 Assert.Equal(0, run.Wait());
                 Assert.StartsWith(AirLaunch, run.Output.Trim());
             }
