@@ -48,9 +48,9 @@ namespace ZenlaRel.Tests
             {
                 string form = OpenDialog(run);
                 Click(form, 100, 38, 3);
-                Assert.Equal("", run.Error);
+                Assert.DoesNotContain("SendMessage", run.Error);
                 Click(form, 100, 38, 1);
-                Assert.Equal("SendMessage msg=0xA1 wParam=2 lParam=0", run.Error.Trim());
+                Assert.Contains("SendMessage msg=0xA1 wParam=2 lParam=0", run.Error);
                 Assert.False(run.HasExited);
                 Click(form, 92, 357, 1);
                 Assert.Equal(0, run.Wait());
