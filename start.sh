@@ -15,7 +15,8 @@ else
 fi
 mkdir -p "$HOME/Desktop"
 export MONO_IOMAP=all
+exe="$here/src/bin/Debug/net48/ZenlaRel.exe"
 if [ -z "$DISPLAY" ]; then
-    exec xvfb-run -a mono "$here/src/bin/Debug/net48/ZenlaRel.exe" "$@"
+    exec xvfb-run -a mono "$exe" "$@"
 fi
-exec mono "$here/src/bin/Debug/net48/ZenlaRel.exe" "$@"
+exec mono "$exe" "$@"
