@@ -535,7 +535,7 @@ namespace ZenlaRel
             public string Title;
             public string Url;
             public string Key;
-            public AppDef(string t, string u, string k) { Title = t; Url = u; Key = k; }
+            public AppDef(string title, string url, string key) { Title = title; Url = url; Key = key; }
         }
     }
 }
