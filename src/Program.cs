@@ -74,7 +74,7 @@ namespace ZenlaRel
                 try
                 {
                     int pref = 2;
-                    DwmSetWindowAttribute(Handle, 33, ref pref, 4);
+                    DwmSetWindowAttribute(Handle, 33, ref pref, sizeof(int));
                 }
                 catch { }
             };
@@ -268,7 +268,7 @@ namespace ZenlaRel
                     brush.CenterColor = Color.FromArgb(38, 72, 130, 220);
                     // The edge color has zero alpha and the form's background RGB, so the gradient
                     // fades into the background with no visible rim.
-                    brush.SurroundColors = new Color[] { Color.FromArgb(0, 9, 13, 26) };
+                    brush.SurroundColors = new Color[] { Color.FromArgb(0, BackColor) };
                     g.FillPath(brush, path);
                 }
             }
@@ -279,7 +279,7 @@ namespace ZenlaRel
                 using (PathGradientBrush brush2 = new PathGradientBrush(path2))
                 {
                     brush2.CenterColor = Color.FromArgb(24, 232, 198, 126);
-                    brush2.SurroundColors = new Color[] { Color.FromArgb(0, 9, 13, 26) };
+                    brush2.SurroundColors = new Color[] { Color.FromArgb(0, BackColor) };
                     g.FillPath(brush2, path2);
                 }
             }
