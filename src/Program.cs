@@ -198,7 +198,7 @@ namespace ZenlaRel
             btnLater.Click += (s, e) => Close();
             Controls.Add(btnLater);
 
-            // Launch button (primary gold golden button)
+            // Launch button (primary, gold)
             Button btnGo = new Button
             {
                 Text = primaryText,
