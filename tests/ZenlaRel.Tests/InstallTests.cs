@@ -30,7 +30,7 @@ namespace ZenlaRel.Tests
             using (var run = new InstallerRun(withBrowser))
             {
                 Assert.Equal(exitCode, run.Start("--check").Wait());
-                string browser = withBrowser ? run.LocalShare + "/Google\\Chrome\\Application\\chrome.exe" : "none";
+                string browser = withBrowser ? Path.Combine(run.LocalShare, "Google\\Chrome\\Application\\chrome.exe") : "none";
                 Assert.Equal("SETUP_CINEMA_V5_OK browser=" + browser, run.Output.Trim());
                 Assert.False(Directory.Exists(Path.Combine(run.LocalShare, "SoldaRen")));
                 Assert.False(Directory.Exists(run.StartMenu));
